@@ -1,0 +1,28 @@
+using System.Text;
+using System.Security.Cryptography;
+
+namespace Telbemex
+{
+	class MD5Transformer:ITransformer
+	{
+		readonly MD5CryptoServiceProvider md5Service = new MD5CryptoServiceProvider ();
+
+		public MD5Transformer ()
+		{
+		}
+
+		#region ITransformer implementation
+		public string Transform (string input)
+		{
+			byte[] hasBytes = md5Service.ComputeHash (Encoding.UTF8.GetBytes (input));
+			StringBuilder hexHash = new StringBuilder (hasBytes.Length * 2);
+			for (int i = 0; i < hasBytes.Length; i++) 
+			{
+				hexHash.Append (hasBytes [i].ToString ("x2"));
+			}
+
+			return hexHash.ToString();
+		}
+		#endregion
+	}
+}

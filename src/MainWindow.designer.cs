@@ -1,0 +1,12 @@
+using MonoMac.Foundation;
+
+namespace Telbemex
+{
+	[Register ("MainWindow")]
+	partial class MainWindow
+	{
+		void ReleaseDesignerOutlets ()
+		{
+		}
+	}
+}
