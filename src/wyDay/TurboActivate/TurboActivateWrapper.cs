@@ -15,6 +15,16 @@ namespace wyDay.TurboActivate
 	/// <summary>
 	/// The TurboActivate exception thrown on error.
 	/// </summary>
+	public class InvalidProductKeyException : TurboActivateException {
+		/// <summary>
+		/// The product key is invalid.
+		/// </summary>
+		public InvalidProductKeyException() : base("The product key is invalid.") {}
+	}
+
+	/// <summary>
+	/// The TurboActivate exception thrown on error.
+	/// </summary>
 	public class InternetException : TurboActivateException {
 		/// <summary>
 		/// The connection to the server failed.
