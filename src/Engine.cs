@@ -97,8 +97,8 @@ namespace Telbemex
             string content = string.Empty;
             
             // Match keeps rows of A whose key is in B; otherwise keeps rows of A whose key is
-            // absent from B. A B value listed twice yields that A row twice on the join.
-            string command = param.Match ? "select a1 from a inner join b on a0=value" : "SELECT a1 FROM a WHERE a.a0 not in (select value from b)";
+            // absent from B.
+            string command = param.Match ? "SELECT a1 FROM a WHERE a.a0 in (select value from b)" : "SELECT a1 FROM a WHERE a.a0 not in (select value from b)";
             using(SqliteConnection connection = new SqliteConnection(database))
             {
                 connection.Open();
@@ -123,8 +123,9 @@ namespace Telbemex
         }
 
         /// <summary>
-        /// A zipped list is extracted to the local application data folder and its path is replaced
-        /// by the extracted file. With several entries, the last entry wins.
+        /// A zipped list is extracted to the local application data folder, list B to its ListB
+        /// subfolder, and its path is replaced by the extracted file. With several files, the last
+        /// one wins.
         /// </summary>
         void UnzipFiles()
         {
@@ -136,7 +137,8 @@ namespace Telbemex
                     foreach (ZipEntry entry in zip)
                     {
                         ExtractEntry(entry, Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
-                        param.ListA = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Path.GetFileName(entry.FileName));
+                        if (!entry.IsDirectory)
+                            param.ListA = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), entry.FileName);
                     }   
                 }   
             }
@@ -147,8 +149,9 @@ namespace Telbemex
                 {
                     foreach (ZipEntry entry in zip)
                     {
-                        ExtractEntry(entry, Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
-                        param.ListB = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Path.GetFileName(entry.FileName));
+                        ExtractEntry(entry, Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ListB"));
+                        if (!entry.IsDirectory)
+                            param.ListB = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ListB", entry.FileName);
                     }   
                 }   
             }
@@ -311,8 +314,8 @@ namespace Telbemex
         }
         
         /// <summary>
-        /// Loads list B one line per value into table b and returns a transformer picked from the
-        /// first value of the last batch inserted.
+        /// Loads list B one line per value, trimmed and lowercased like the keys of A, into table b
+        /// and returns a transformer picked from the first value of the last batch inserted.
         /// </summary>
         ITransformer ImportListB()
         {
@@ -364,7 +367,7 @@ namespace Telbemex
                                             continue;
                                         }
 
-                                        lines.Add(line);
+                                        lines.Add(line.Trim().ToLower(CultureInfo.CurrentCulture));
                                     }
                                     
                                     //if you have enough to call it a 200 batch call it.
@@ -392,9 +395,7 @@ namespace Telbemex
                             }
                             
                             transaction.Commit();
-                            // Throws if list B held no non-blank line, because parameter 0 then
-                            // has no value.
-                            return TransformerFactory.Get(cmd.Parameters[0].Value.ToString());
+                            return TransformerFactory.Get(Convert.ToString(cmd.Parameters[0].Value));
                         }
                         catch (Exception)
                         {

@@ -80,9 +80,12 @@ namespace Telbemex.Tests
 		[InlineData ("plain")]
 		[InlineData ("md5")]
 		[InlineData ("sha256")]
+		[InlineData ("plain, in capitals and spaced")]
 		public void ListBIsComparedInTheFormOfItsFirstLine (string form)
 		{
 			Func<string, string> transform = value => value;
+			if (form.StartsWith ("plain,"))
+				transform = value => " " + value.ToUpperInvariant () + " ";
 			if (form == "md5")
 				transform = value => Hash (MD5.Create (), value);
 			if (form == "sha256")
@@ -94,10 +97,13 @@ namespace Telbemex.Tests
 			Assert.Equal (new [] { "a@x.com" }, File.ReadAllLines (result));
 		}
 
-		[Fact]
-		public void ZippedListsAreReadAndTheOutputIsZipped ()
+		[Theory]
+		[InlineData ("zipped-a.csv", "zipped-b.txt")]
+		[InlineData ("lists/listed-a.csv", "zipped-b.txt")]
+		[InlineData ("zipped.csv", "zipped.csv")]
+		public void ZippedListsAreReadAndTheOutputIsZipped (string entryA, string entryB)
 		{
-			var result = Start (Zip ("a.zip", "zipped-a.csv", CsvListA), Zip ("b.zip", "zipped-b.txt", "b@x.com\n"), "out.csv", true, true);
+			var result = Start (Zip ("a.zip", entryA, CsvListA), Zip ("b.zip", entryB, "b@x.com\n"), "out.csv", true, true);
 
 			Assert.Equal (Path.Combine (folder, "out.zip"), result);
 			Assert.False (File.Exists (Path.Combine (folder, "out.csv")));
