@@ -84,7 +84,7 @@ namespace Telbemex.Tests
 		public void ListBIsComparedInTheFormOfItsFirstLine (string form)
 		{
 			Func<string, string> transform = value => value;
-			if (form.StartsWith ("plain,"))
+			if (form == "plain, in capitals and spaced")
 				transform = value => " " + value.ToUpperInvariant () + " ";
 			if (form == "md5")
 				transform = value => Hash (MD5.Create (), value);
