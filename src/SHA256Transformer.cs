@@ -14,11 +14,11 @@ namespace Telbemex
 		#region ITransformer implementation
 		public string Transform (string input)
 		{
-			byte[] hasBytes = sha256.ComputeHash (Encoding.UTF8.GetBytes (input));
-			StringBuilder hexHash = new StringBuilder (hasBytes.Length * 2);
-			for (int i = 0; i < hasBytes.Length; i++) 
+			byte[] hashBytes = sha256.ComputeHash (Encoding.UTF8.GetBytes (input));
+			StringBuilder hexHash = new StringBuilder (hashBytes.Length * 2);
+			for (int i = 0; i < hashBytes.Length; i++) 
 			{
-				hexHash.Append (hasBytes [i].ToString ("x2"));
+				hexHash.Append (hashBytes [i].ToString ("x2"));
 			}
 			
 			return hexHash.ToString();
