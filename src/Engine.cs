@@ -227,7 +227,7 @@ namespace Telbemex
                 using(SqliteConnection connection = new SqliteConnection(database))
                 {
                     connection.Open();
-                    using (var transction = connection.BeginTransaction())
+                    using (var transaction = connection.BeginTransaction())
                     {
                         using (var cmd = connection.CreateCommand())
                         {
@@ -299,11 +299,11 @@ namespace Telbemex
                                         break;
                                     }
                                 }
-                                transction.Commit();
+                                transaction.Commit();
                             }
                             catch (Exception)
                             {
-                                transction.Rollback();
+                                transaction.Rollback();
                                 throw;
                             }
                             return headerExist ? currentHeaders : null;
