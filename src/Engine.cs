@@ -145,13 +145,14 @@ namespace Telbemex
             
             if(Path.GetExtension(param.ListB) == ".zip")
             {
+                var listBFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ListB");
                 using (ZipFile zip = ZipFile.Read(param.ListB))
                 {
                     foreach (ZipEntry entry in zip)
                     {
-                        ExtractEntry(entry, Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ListB"));
+                        ExtractEntry(entry, listBFolder);
                         if (!entry.IsDirectory)
-                            param.ListB = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ListB", entry.FileName);
+                            param.ListB = Path.Combine(listBFolder, entry.FileName);
                     }   
                 }   
             }
